@@ -1,0 +1,303 @@
+using System;
+using System.Collections;
+using System.Management;
+
+namespace Configuration
+{
+	internal sealed partial class DeviceInfoReader
+	{
+		
+		/// <summary>
+		/// Returns the system product UUID, cached after the first call. The flag is set before the
+		/// query runs, so a failed or empty read is never retried.
+		/// </summary>
+		private static string GetDeviceId()
+		{
+			if (!DeviceInfoReader.isDeviceIdCached)
+			{
+				DeviceInfoReader.isDeviceIdCached = true;
+				try
+				{
+					
+					string empty = string.Empty;
+					ManagementClass managementClass = new ManagementClass("Win32_ComputerSystemProduct");
+					ManagementObjectCollection managementObjectCollection = managementClass.GetInstances();
+					using (ManagementObjectCollection.ManagementObjectEnumerator enumerator = managementObjectCollection.GetEnumerator())
+					{
+						while (enumerator.MoveNext())
+						{
+							ManagementObject managementObject = (ManagementObject)enumerator.Current;
+							try
+							{
+								if (string.Compare(empty, string.Empty) == 0)
+								{
+									if (managementObject["UUID"] == null)
+									{
+										continue;
+									}
+									empty = managementObject["UUID"].ToString();
+									if (empty.Length > 0 && empty.IndexOf("") >= 0)
+									{
+										empty = "";
+									}
+									if (managementObject["Vendor"] != null)
+									{
+										// A UUID reported by the Microsoft Corporation vendor is
+										// discarded, so the loop moves on to the next product row.
+										if (managementObject["Vendor"].ToString() == "Microsoft Corporation")
+										{
+											empty = "";
+										}
+									}
+									if (empty.Length != 0)
+									{
+										break;
+									}
+									empty = string.Empty;
+								}
+							}
+							catch
+							{
+							}
+						}
+					}
+					if (string.Compare(empty, string.Empty) == 0)
+					{
+						empty = "";
+					}
+					DeviceInfoReader.deviceId = empty;
+					if (((string)DeviceInfoReader.deviceId).Length > 0)
+					{
+						// Only the text after the last backslash is kept. For example, "A\B\C"
+						// becomes "C".
+						string[] array = ((string)DeviceInfoReader.deviceId).Split(new char[]
+						{
+							'\\'
+						});
+						DeviceInfoReader.deviceId = array[array.Length - 1];
+					}
+				}
+				catch
+				{
+					DeviceInfoReader.deviceId = "";
+				}
+			}
+			return (string)DeviceInfoReader.deviceId;
+		}
+		
+		private static string GetProductName()
+		{
+			if (DeviceInfoReader.isProductNameCached)
+			{
+				return (string)DeviceInfoReader.cErub0hMZy;
+			}
+			DeviceInfoReader.isProductNameCached = true;
+			try
+			{
+				ArrayList arrayList = new ArrayList();
+				ManagementObjectSearcher managementObjectSearcher = new ManagementObjectSearcher("SELECT * FROM Win32_Processor");
+				using (ManagementObjectCollection.ManagementObjectEnumerator enumerator = managementObjectSearcher.Get().GetEnumerator())
+				{
+					while (enumerator.MoveNext())
+					{
+						ManagementObject managementObject = (ManagementObject)enumerator.Current;
+						if (managementObject["MaxClockSpeed"] == null || managementObject["Vendor"] == null)
+						{
+							continue;
+						}
+						if (managementObject["Vendor"].ToString() == "Microsoft Corporation")
+						{
+							continue;
+						}
+						bool flag = true;
+						if (managementObject["UniqueId"] != null && managementObject["UniqueId"].ToString() == "")
+						{
+							flag = false;
+						}
+						if (!flag)
+						{
+							continue;
+						}
+						object obj = managementObject["SerialNumber"];
+						// A processor serial counts only when it is non-blank and does not start
+						// with "3". The first such serial, trimmed, is cached and returned at
+						// once.
+						if (obj != null && obj.ToString().Trim() != string.Empty && obj.ToString().Substring(0, 1) != "3")
+						{
+							DeviceInfoReader.cErub0hMZy = obj.ToString().Trim();
+							return (string)DeviceInfoReader.cErub0hMZy;
+						}
+						// Processors without a usable serial contribute their MaxClockSpeed. Each
+						// value is later compared with baseboard Product strings.
+						arrayList.Add(managementObject["MaxClockSpeed"].ToString());
+					}
+				}
+				// The baseboard results are enumerated again for each collected value. A matching
+				// board whose serial is empty or starts with "3" ends that value's search only.
+				managementObjectSearcher = new ManagementObjectSearcher("SELECT * FROM Win32_BaseBoard");
+				ManagementObjectCollection managementObjectCollection = managementObjectSearcher.Get();
+				foreach (string b in arrayList)
+				{
+					using (ManagementObjectCollection.ManagementObjectEnumerator enumerator2 = managementObjectCollection.GetEnumerator())
+					{
+						while (enumerator2.MoveNext())
+						{
+							ManagementObject managementObject2 = (ManagementObject)enumerator2.Current;
+							if (managementObject2["Product"] == null || managementObject2["Product"].ToString() != b || managementObject2["SerialNumber"] == null)
+							{
+								continue;
+							}
+							object obj2 = managementObject2["SerialNumber"];
+							if (obj2.ToString() == string.Empty || obj2.ToString().Substring(0, 1) == "3")
+							{
+								break;
+							}
+							// Hyphens are removed here but not in GetMotherboardId, so the same
+							// board serial can yield different strings from the two methods. For
+							// example, "AB-12-CD" becomes "AB12CD".
+							DeviceInfoReader.cErub0hMZy = obj2.ToString().Trim().Replace("-", "");
+							return (string)DeviceInfoReader.cErub0hMZy;
+						}
+					}
+				}
+			}
+			catch
+			{
+				DeviceInfoReader.cErub0hMZy = "";
+			}
+			// This path returns an empty string even when the field already holds a value. Later
+			// calls return the cached field instead.
+			return "";
+		}
+		
+		private static string GetBiosSerial()
+		{
+			
+			// The flag is set before the read, so an exception is cached as "NoBoardSerial" and
+			// never retried.
+			if (!DeviceInfoReader.sofu4nNQCh)
+			{
+				DeviceInfoReader.sofu4nNQCh = true;
+				try
+				{
+					DeviceInfoReader.biosSerial = DeviceInfoReader.PgxTmk4JuMk7jqykfbX();
+				}
+				catch
+				{
+					DeviceInfoReader.biosSerial = "NoBoardSerial";
+				}
+			}
+			return (string)DeviceInfoReader.biosSerial;
+		}
+		
+		private static string GetMotherboardId()
+		{
+			// This follows the same processor-to-baseboard matching as GetProductName, without the
+			// processor serial check. The matched serial is trimmed but keeps its hyphens.
+			if (DeviceInfoReader.isMotherboardIdCached)
+			{
+				return (string)DeviceInfoReader.motherboardId;
+			}
+			DeviceInfoReader.isMotherboardIdCached = true;
+			try
+			{
+				
+				ArrayList arrayList = new ArrayList();
+				using (ManagementObjectCollection.ManagementObjectEnumerator enumerator = new ManagementObjectSearcher("SELECT * FROM Win32_Processor").Get().GetEnumerator())
+				{
+					while (enumerator.MoveNext())
+					{
+						ManagementObject managementObject = (ManagementObject)enumerator.Current;
+						// Rows from the Microsoft Corporation vendor, or rows missing
+						// MaxClockSpeed or Vendor, are skipped before matching.
+						if (managementObject["MaxClockSpeed"] != null && managementObject["Vendor"] != null && managementObject["Vendor"].ToString() != "Microsoft Corporation")
+						{
+							arrayList.Add(managementObject["MaxClockSpeed"].ToString());
+						}
+					}
+				}
+				ManagementObjectCollection managementObjectCollection = new ManagementObjectSearcher("SELECT * FROM Win32_BaseBoard").Get();
+				foreach (object obj in arrayList)
+				{
+					string b = (string)obj;
+					using (ManagementObjectCollection.ManagementObjectEnumerator enumerator = managementObjectCollection.GetEnumerator())
+					{
+						while (enumerator.MoveNext())
+						{
+							ManagementObject managementObject = (ManagementObject)enumerator.Current;
+							if (managementObject["Product"] == null || managementObject["Product"].ToString() != b || managementObject["SerialNumber"] == null)
+							{
+								continue;
+							}
+							object serial = managementObject["SerialNumber"];
+							if (serial.ToString() == string.Empty || serial.ToString().Substring(0, 1) == "3")
+							{
+								break;
+							}
+							DeviceInfoReader.motherboardId = serial.ToString().Trim();
+							return (string)DeviceInfoReader.motherboardId;
+						}
+					}
+				}
+			}
+			catch
+			{
+				DeviceInfoReader.motherboardId = "";
+			}
+			return "";
+		}
+		
+		/// <summary>
+		/// Returns the first non-empty ProcessorId. Unlike the other readers, the cached flag is
+		/// set only after the query, and an exception leaves the field unchanged.
+		/// </summary>
+		private static string GetDiskSerial()
+		{
+			if (!DeviceInfoReader.isDiskSerialCached)
+			{
+				try
+				{
+					string empty = string.Empty;
+					ManagementClass managementClass = new ManagementClass("Win32_Processor");
+					ManagementObjectCollection managementObjectCollection = managementClass.GetInstances();
+					using (ManagementObjectCollection.ManagementObjectEnumerator enumerator = managementObjectCollection.GetEnumerator())
+					{
+						while (enumerator.MoveNext())
+						{
+							ManagementObject managementObject = (ManagementObject)enumerator.Current;
+							if (string.Compare(empty, string.Empty) == 0)
+							{
+								// A processor without ProcessorId throws on ToString. The
+								// exception is swallowed so the next processor is tried.
+								try
+								{
+									empty = managementObject["ProcessorId"].ToString();
+									if (empty.Length != 0)
+									{
+										break;
+									}
+									empty = string.Empty;
+								}
+								catch
+								{
+								}
+							}
+						}
+					}
+					DeviceInfoReader.diskSerial = empty;
+				}
+				catch
+				{
+				}
+				DeviceInfoReader.isDiskSerialCached = true;
+			}
+			// A null field fails this comparison and stays null. Only an empty string is
+			// normalised here.
+			if (string.Compare((string)DeviceInfoReader.diskSerial, string.Empty) == 0)
+			{
+				DeviceInfoReader.diskSerial = "";
+			}
+			return (string)DeviceInfoReader.diskSerial;
+		}
+	}
+}

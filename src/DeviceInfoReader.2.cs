@@ -299,5 +299,32 @@ namespace Configuration
 			}
 			return (string)DeviceInfoReader.diskSerial;
 		}
+		
+		/// <summary>
+		/// Returns the trimmed SerialNumber of the first Win32_BIOS instance, or "" when there is
+		/// none. A failed read is left to GetBiosSerial's catch.
+		/// </summary>
+		private static string PgxTmk4JuMk7jqykfbX()
+		{
+			using (ManagementObjectCollection.ManagementObjectEnumerator enumerator = new ManagementObjectSearcher("SELECT * FROM Win32_BIOS").Get().GetEnumerator())
+			{
+				if (enumerator.MoveNext())
+				{
+					return ((ManagementObject)enumerator.Current)["SerialNumber"].ToString().Trim();
+				}
+			}
+			return "";
+		}
+		
+		private static bool isDeviceIdCached;
+		private static object deviceId;
+		private static bool isProductNameCached;
+		private static object cErub0hMZy;
+		private static bool sofu4nNQCh;
+		private static object biosSerial;
+		private static bool isMotherboardIdCached;
+		private static object motherboardId;
+		private static bool isDiskSerialCached;
+		private static object diskSerial;
 	}
 }

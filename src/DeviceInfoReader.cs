@@ -24,7 +24,7 @@ namespace Configuration
 
             if (includeFirst)
             {
-                digest = ComputeDigest(EncodeText(GetTextEncoding(), ReadFirstComponent()));
+                digest = ComputeDigest(EncodeText(GetTextEncoding(), ReadDeviceId()));
                 value += digest[3].ToString(format) + digest[11].ToString(format) + separator;
             }
             else
@@ -36,7 +36,7 @@ namespace Configuration
 
             if (includeSecond)
             {
-                digest = ComputeDigest(EncodeText(GetTextEncoding(), ReadSecondComponent()));
+                digest = ComputeDigest(EncodeText(GetTextEncoding(), GetBiosSerial()));
                 value += digest[3].ToString(format) + digest[11].ToString(format) + separator;
             }
             else
@@ -52,7 +52,7 @@ namespace Configuration
 
             if (includeThird)
             {
-                digest = ComputeDigest(EncodeText(GetTextEncoding(), ReadThirdComponent()));
+                digest = ComputeDigest(EncodeText(GetTextEncoding(), GetDiskSerial()));
                 value += digest[3].ToString(format) + digest[11].ToString(format) + separator;
             }
             else
@@ -63,7 +63,7 @@ namespace Configuration
 
             if (includeFourth)
             {
-                digest = ComputeDigest(EncodeText(GetTextEncoding(), ReadFourthComponent()));
+                digest = ComputeDigest(EncodeText(GetTextEncoding(), GetProductName()));
                 value += digest[3].ToString(format) + digest[11].ToString(format) + separator;
             }
             else
@@ -90,7 +90,7 @@ namespace Configuration
 
             if (includeFirst)
             {
-                digest = ComputeDigest(EncodeText(GetTextEncoding(), ReadFirstComponent()));
+                digest = ComputeDigest(EncodeText(GetTextEncoding(), ReadDeviceId()));
                 value += digest[3].ToString(format) + digest[11].ToString(format) + separator;
             }
             else
@@ -100,7 +100,7 @@ namespace Configuration
 
             if (includeSecond)
             {
-                digest = ComputeDigest(EncodeText(GetTextEncoding(), ReadSecondComponent()));
+                digest = ComputeDigest(EncodeText(GetTextEncoding(), GetBiosSerial()));
                 value += digest[3].ToString(format) + digest[11].ToString(format) + separator;
             }
             else
@@ -111,7 +111,7 @@ namespace Configuration
 
             if (includeThird)
             {
-                digest = ComputeDigest(EncodeText(GetTextEncoding(), ReadThirdComponent()));
+                digest = ComputeDigest(EncodeText(GetTextEncoding(), GetDiskSerial()));
                 value += digest[3].ToString(format) + digest[11].ToString(format) + separator;
             }
             else
@@ -124,7 +124,7 @@ namespace Configuration
             {
                 // This is the only step that differs from ComposeFirstValue: the fourth slot reads
                 // the fifth component.
-                digest = ComputeDigest(EncodeText(GetTextEncoding(), ReadFifthComponent()));
+                digest = ComputeDigest(EncodeText(GetTextEncoding(), GetMotherboardId()));
                 value += digest[3].ToString(format) + digest[11].ToString(format) + separator;
             }
             else
@@ -203,6 +203,30 @@ namespace Configuration
                 }
             }
             return (string)cachedId;
+        }
+
+        private static bool hasQueried;
+        private static object cachedId;
+
+        private static System.Text.Encoding GetTextEncoding()
+        {
+            return System.Text.Encoding.UTF8;
+        }
+
+        private static byte[] EncodeText(System.Text.Encoding encoding, string text)
+        {
+            // GetDiskSerial and the two board readers can return null from their caches: it adds no bytes.
+            return text == null ? new byte[0] : encoding.GetBytes(text);
+        }
+
+        private static byte[] ComputeDigest(byte[] data)
+        {
+            return System.Security.Cryptography.MD5.HashData(data);
+        }
+
+        private static string NormalizeText(string text)
+        {
+            return text.ToUpperInvariant();
         }
     }
     #endregion

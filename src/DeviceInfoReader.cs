@@ -215,7 +215,8 @@ namespace Configuration
 
         private static byte[] EncodeText(System.Text.Encoding encoding, string text)
         {
-            // GetDiskSerial and the two board readers can return null from their caches: it adds no bytes.
+            // GetDiskSerial and the two board readers can return null from their caches: a null
+            // reading adds no bytes.
             return text == null ? new byte[0] : encoding.GetBytes(text);
         }
 

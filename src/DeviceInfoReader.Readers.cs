@@ -175,12 +175,12 @@ namespace Configuration
 			
 			// The flag is set before the read, so an exception is cached as "NoBoardSerial" and
 			// never retried.
-			if (!DeviceInfoReader.sofu4nNQCh)
+			if (!DeviceInfoReader.isBiosSerialCached)
 			{
-				DeviceInfoReader.sofu4nNQCh = true;
+				DeviceInfoReader.isBiosSerialCached = true;
 				try
 				{
-					DeviceInfoReader.biosSerial = DeviceInfoReader.PgxTmk4JuMk7jqykfbX();
+					DeviceInfoReader.biosSerial = DeviceInfoReader.ReadBiosSerial();
 				}
 				catch
 				{
@@ -304,7 +304,7 @@ namespace Configuration
 		/// Returns the trimmed SerialNumber of the first Win32_BIOS instance, or "" when there is
 		/// none. A failed read is left to GetBiosSerial's catch.
 		/// </summary>
-		private static string PgxTmk4JuMk7jqykfbX()
+		private static string ReadBiosSerial()
 		{
 			using (ManagementObjectCollection.ManagementObjectEnumerator enumerator = new ManagementObjectSearcher("SELECT * FROM Win32_BIOS").Get().GetEnumerator())
 			{
@@ -320,7 +320,7 @@ namespace Configuration
 		private static object deviceId;
 		private static bool isProductNameCached;
 		private static object cErub0hMZy;
-		private static bool sofu4nNQCh;
+		private static bool isBiosSerialCached;
 		private static object biosSerial;
 		private static bool isMotherboardIdCached;
 		private static object motherboardId;

@@ -251,9 +251,9 @@ namespace Configuration
 		/// Returns the first non-empty ProcessorId. Unlike the other readers, the cached flag is
 		/// set only after the query, and an exception leaves the field unchanged.
 		/// </summary>
-		private static string GetDiskSerial()
+		private static string GetProcessorId()
 		{
-			if (!DeviceInfoReader.isDiskSerialCached)
+			if (!DeviceInfoReader.isProcessorIdCached)
 			{
 				try
 				{
@@ -284,20 +284,20 @@ namespace Configuration
 							}
 						}
 					}
-					DeviceInfoReader.diskSerial = empty;
+					DeviceInfoReader.processorId = empty;
 				}
 				catch
 				{
 				}
-				DeviceInfoReader.isDiskSerialCached = true;
+				DeviceInfoReader.isProcessorIdCached = true;
 			}
 			// A null field fails this comparison and stays null. Only an empty string is
 			// normalised here.
-			if (string.Compare((string)DeviceInfoReader.diskSerial, string.Empty) == 0)
+			if (string.Compare((string)DeviceInfoReader.processorId, string.Empty) == 0)
 			{
-				DeviceInfoReader.diskSerial = "";
+				DeviceInfoReader.processorId = "";
 			}
-			return (string)DeviceInfoReader.diskSerial;
+			return (string)DeviceInfoReader.processorId;
 		}
 		
 		/// <summary>
@@ -324,7 +324,7 @@ namespace Configuration
 		private static object biosSerial;
 		private static bool isMotherboardIdCached;
 		private static object motherboardId;
-		private static bool isDiskSerialCached;
-		private static object diskSerial;
+		private static bool isProcessorIdCached;
+		private static object processorId;
 	}
 }

@@ -52,7 +52,7 @@ namespace Configuration
 
             if (includeThird)
             {
-                digest = ComputeDigest(EncodeText(GetTextEncoding(), GetDiskSerial()));
+                digest = ComputeDigest(EncodeText(GetTextEncoding(), GetProcessorId()));
                 value += digest[3].ToString(format) + digest[11].ToString(format) + separator;
             }
             else
@@ -111,7 +111,7 @@ namespace Configuration
 
             if (includeThird)
             {
-                digest = ComputeDigest(EncodeText(GetTextEncoding(), GetDiskSerial()));
+                digest = ComputeDigest(EncodeText(GetTextEncoding(), GetProcessorId()));
                 value += digest[3].ToString(format) + digest[11].ToString(format) + separator;
             }
             else
@@ -215,7 +215,7 @@ namespace Configuration
 
         private static byte[] EncodeText(System.Text.Encoding encoding, string text)
         {
-            // GetDiskSerial and the two board readers can return null from their caches: a null
+            // GetProcessorId and the two board readers can return null from their caches: a null
             // reading adds no bytes.
             return text == null ? new byte[0] : encoding.GetBytes(text);
         }

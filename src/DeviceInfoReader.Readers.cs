@@ -85,13 +85,13 @@ namespace Configuration
 			return (string)DeviceInfoReader.deviceId;
 		}
 		
-		private static string GetProductName()
+		private static string GetProcessorOrBoardSerial()
 		{
-			if (DeviceInfoReader.isProductNameCached)
+			if (DeviceInfoReader.isProcessorOrBoardSerialCached)
 			{
-				return (string)DeviceInfoReader.cErub0hMZy;
+				return (string)DeviceInfoReader.processorOrBoardSerial;
 			}
-			DeviceInfoReader.isProductNameCached = true;
+			DeviceInfoReader.isProcessorOrBoardSerialCached = true;
 			try
 			{
 				ArrayList arrayList = new ArrayList();
@@ -124,8 +124,8 @@ namespace Configuration
 						// once.
 						if (obj != null && obj.ToString().Trim() != string.Empty && obj.ToString().Substring(0, 1) != "3")
 						{
-							DeviceInfoReader.cErub0hMZy = obj.ToString().Trim();
-							return (string)DeviceInfoReader.cErub0hMZy;
+							DeviceInfoReader.processorOrBoardSerial = obj.ToString().Trim();
+							return (string)DeviceInfoReader.processorOrBoardSerial;
 						}
 						// Processors without a usable serial contribute their MaxClockSpeed. Each
 						// value is later compared with baseboard Product strings.
@@ -155,15 +155,15 @@ namespace Configuration
 							// Hyphens are removed here but not in GetMotherboardId, so the same
 							// board serial can yield different strings from the two methods. For
 							// example, "AB-12-CD" becomes "AB12CD".
-							DeviceInfoReader.cErub0hMZy = obj2.ToString().Trim().Replace("-", "");
-							return (string)DeviceInfoReader.cErub0hMZy;
+							DeviceInfoReader.processorOrBoardSerial = obj2.ToString().Trim().Replace("-", "");
+							return (string)DeviceInfoReader.processorOrBoardSerial;
 						}
 					}
 				}
 			}
 			catch
 			{
-				DeviceInfoReader.cErub0hMZy = "";
+				DeviceInfoReader.processorOrBoardSerial = "";
 			}
 			// This path returns an empty string even when the field already holds a value. Later
 			// calls return the cached field instead.
@@ -192,8 +192,8 @@ namespace Configuration
 		
 		private static string GetMotherboardId()
 		{
-			// This follows the same processor-to-baseboard matching as GetProductName, without the
-			// processor serial check. The matched serial is trimmed but keeps its hyphens.
+			// This follows the same processor-to-baseboard matching as GetProcessorOrBoardSerial,
+			// without the processor serial check. The matched serial is trimmed but keeps its hyphens.
 			if (DeviceInfoReader.isMotherboardIdCached)
 			{
 				return (string)DeviceInfoReader.motherboardId;
@@ -318,8 +318,8 @@ namespace Configuration
 		
 		private static bool isDeviceIdCached;
 		private static object deviceId;
-		private static bool isProductNameCached;
-		private static object cErub0hMZy;
+		private static bool isProcessorOrBoardSerialCached;
+		private static object processorOrBoardSerial;
 		private static bool isBiosSerialCached;
 		private static object biosSerial;
 		private static bool isMotherboardIdCached;

@@ -63,7 +63,7 @@ namespace Configuration
 
             if (includeFourth)
             {
-                digest = ComputeDigest(EncodeText(GetTextEncoding(), GetProductName()));
+                digest = ComputeDigest(EncodeText(GetTextEncoding(), GetProcessorOrBoardSerial()));
                 value += digest[3].ToString(format) + digest[11].ToString(format) + separator;
             }
             else

@@ -66,11 +66,11 @@ namespace Configuration
 						empty = "";
 					}
 					DeviceInfoReader.deviceId = empty;
-					if (((string)DeviceInfoReader.deviceId).Length > 0)
+					if (DeviceInfoReader.deviceId.Length > 0)
 					{
 						// Only the text after the last backslash is kept. For example, "A\B\C"
 						// becomes "C".
-						string[] array = ((string)DeviceInfoReader.deviceId).Split(new char[]
+						string[] array = DeviceInfoReader.deviceId.Split(new char[]
 						{
 							'\\'
 						});
@@ -82,14 +82,14 @@ namespace Configuration
 					DeviceInfoReader.deviceId = "";
 				}
 			}
-			return (string)DeviceInfoReader.deviceId;
+			return DeviceInfoReader.deviceId;
 		}
 		
 		private static string GetProcessorOrBoardSerial()
 		{
 			if (DeviceInfoReader.isProcessorOrBoardSerialCached)
 			{
-				return (string)DeviceInfoReader.processorOrBoardSerial;
+				return DeviceInfoReader.processorOrBoardSerial;
 			}
 			DeviceInfoReader.isProcessorOrBoardSerialCached = true;
 			try
@@ -125,7 +125,7 @@ namespace Configuration
 						if (obj != null && obj.ToString().Trim() != string.Empty && obj.ToString().Substring(0, 1) != "3")
 						{
 							DeviceInfoReader.processorOrBoardSerial = obj.ToString().Trim();
-							return (string)DeviceInfoReader.processorOrBoardSerial;
+							return DeviceInfoReader.processorOrBoardSerial;
 						}
 						// Processors without a usable serial contribute their MaxClockSpeed. Each
 						// value is later compared with baseboard Product strings.
@@ -156,7 +156,7 @@ namespace Configuration
 							// board serial can yield different strings from the two methods. For
 							// example, "AB-12-CD" becomes "AB12CD".
 							DeviceInfoReader.processorOrBoardSerial = obj2.ToString().Trim().Replace("-", "");
-							return (string)DeviceInfoReader.processorOrBoardSerial;
+							return DeviceInfoReader.processorOrBoardSerial;
 						}
 					}
 				}
@@ -187,7 +187,7 @@ namespace Configuration
 					DeviceInfoReader.biosSerial = "NoBoardSerial";
 				}
 			}
-			return (string)DeviceInfoReader.biosSerial;
+			return DeviceInfoReader.biosSerial;
 		}
 		
 		private static string GetMotherboardId()
@@ -196,7 +196,7 @@ namespace Configuration
 			// without the processor serial check. The matched serial is trimmed but keeps its hyphens.
 			if (DeviceInfoReader.isMotherboardIdCached)
 			{
-				return (string)DeviceInfoReader.motherboardId;
+				return DeviceInfoReader.motherboardId;
 			}
 			DeviceInfoReader.isMotherboardIdCached = true;
 			try
@@ -217,9 +217,8 @@ namespace Configuration
 					}
 				}
 				ManagementObjectCollection managementObjectCollection = new ManagementObjectSearcher("SELECT * FROM Win32_BaseBoard").Get();
-				foreach (object obj in arrayList)
+				foreach (string b in arrayList)
 				{
-					string b = (string)obj;
 					using (ManagementObjectCollection.ManagementObjectEnumerator enumerator = managementObjectCollection.GetEnumerator())
 					{
 						while (enumerator.MoveNext())
@@ -235,7 +234,7 @@ namespace Configuration
 								break;
 							}
 							DeviceInfoReader.motherboardId = serial.ToString().Trim();
-							return (string)DeviceInfoReader.motherboardId;
+							return DeviceInfoReader.motherboardId;
 						}
 					}
 				}
@@ -293,11 +292,11 @@ namespace Configuration
 			}
 			// A null field fails this comparison and stays null. Only an empty string is
 			// normalised here.
-			if (string.Compare((string)DeviceInfoReader.processorId, string.Empty) == 0)
+			if (string.Compare(DeviceInfoReader.processorId, string.Empty) == 0)
 			{
 				DeviceInfoReader.processorId = "";
 			}
-			return (string)DeviceInfoReader.processorId;
+			return DeviceInfoReader.processorId;
 		}
 		
 		/// <summary>
@@ -317,14 +316,14 @@ namespace Configuration
 		}
 		
 		private static bool isDeviceIdCached;
-		private static object deviceId;
+		private static string deviceId;
 		private static bool isProcessorOrBoardSerialCached;
-		private static object processorOrBoardSerial;
+		private static string processorOrBoardSerial;
 		private static bool isBiosSerialCached;
-		private static object biosSerial;
+		private static string biosSerial;
 		private static bool isMotherboardIdCached;
-		private static object motherboardId;
+		private static string motherboardId;
 		private static bool isProcessorIdCached;
-		private static object processorId;
+		private static string processorId;
 	}
 }

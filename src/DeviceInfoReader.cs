@@ -202,11 +202,11 @@ namespace Configuration
                     cachedId = "";
                 }
             }
-            return (string)cachedId;
+            return cachedId;
         }
 
         private static bool hasQueried;
-        private static object cachedId;
+        private static string cachedId;
 
         private static System.Text.Encoding GetTextEncoding()
         {

@@ -19,7 +19,7 @@ namespace Configuration
 				try
 				{
 					
-					string empty = string.Empty;
+					string uuid = string.Empty;
 					ManagementClass managementClass = new ManagementClass("Win32_ComputerSystemProduct");
 					ManagementObjectCollection managementObjectCollection = managementClass.GetInstances();
 					using (ManagementObjectCollection.ManagementObjectEnumerator enumerator = managementObjectCollection.GetEnumerator())
@@ -29,16 +29,16 @@ namespace Configuration
 							ManagementObject managementObject = (ManagementObject)enumerator.Current;
 							try
 							{
-								if (string.Compare(empty, string.Empty) == 0)
+								if (string.Compare(uuid, string.Empty) == 0)
 								{
 									if (managementObject["UUID"] == null)
 									{
 										continue;
 									}
-									empty = managementObject["UUID"].ToString();
-									if (empty.Length > 0 && empty.IndexOf("") >= 0)
+									uuid = managementObject["UUID"].ToString();
+									if (uuid.Length > 0 && uuid.IndexOf("") >= 0)
 									{
-										empty = "";
+										uuid = "";
 									}
 									if (managementObject["Vendor"] != null)
 									{
@@ -46,14 +46,14 @@ namespace Configuration
 										// discarded, so the loop moves on to the next product row.
 										if (managementObject["Vendor"].ToString() == "Microsoft Corporation")
 										{
-											empty = "";
+											uuid = "";
 										}
 									}
-									if (empty.Length != 0)
+									if (uuid.Length != 0)
 									{
 										break;
 									}
-									empty = string.Empty;
+									uuid = string.Empty;
 								}
 							}
 							catch
@@ -61,11 +61,11 @@ namespace Configuration
 							}
 						}
 					}
-					if (string.Compare(empty, string.Empty) == 0)
+					if (string.Compare(uuid, string.Empty) == 0)
 					{
-						empty = "";
+						uuid = "";
 					}
-					DeviceInfoReader.deviceId = empty;
+					DeviceInfoReader.deviceId = uuid;
 					if (DeviceInfoReader.deviceId.Length > 0)
 					{
 						// Only the text after the last backslash is kept. For example, "A\B\C"
@@ -109,22 +109,22 @@ namespace Configuration
 						{
 							continue;
 						}
-						bool flag = true;
+						bool isCandidate = true;
 						if (managementObject["UniqueId"] != null && managementObject["UniqueId"].ToString() == "")
 						{
-							flag = false;
+							isCandidate = false;
 						}
-						if (!flag)
+						if (!isCandidate)
 						{
 							continue;
 						}
-						object obj = managementObject["SerialNumber"];
+						object serial = managementObject["SerialNumber"];
 						// A processor serial counts only when it is non-blank and does not start
 						// with "3". The first such serial, trimmed, is cached and returned at
 						// once.
-						if (obj != null && obj.ToString().Trim() != string.Empty && obj.ToString().Substring(0, 1) != "3")
+						if (serial != null && serial.ToString().Trim() != string.Empty && serial.ToString().Substring(0, 1) != "3")
 						{
-							DeviceInfoReader.processorOrBoardSerial = obj.ToString().Trim();
+							DeviceInfoReader.processorOrBoardSerial = serial.ToString().Trim();
 							return DeviceInfoReader.processorOrBoardSerial;
 						}
 						// Processors without a usable serial contribute their MaxClockSpeed. Each
@@ -136,26 +136,26 @@ namespace Configuration
 				// board whose serial is empty or starts with "3" ends that value's search only.
 				managementObjectSearcher = new ManagementObjectSearcher("SELECT * FROM Win32_BaseBoard");
 				ManagementObjectCollection managementObjectCollection = managementObjectSearcher.Get();
-				foreach (string b in arrayList)
+				foreach (string clockSpeed in arrayList)
 				{
 					using (ManagementObjectCollection.ManagementObjectEnumerator enumerator2 = managementObjectCollection.GetEnumerator())
 					{
 						while (enumerator2.MoveNext())
 						{
 							ManagementObject managementObject2 = (ManagementObject)enumerator2.Current;
-							if (managementObject2["Product"] == null || managementObject2["Product"].ToString() != b || managementObject2["SerialNumber"] == null)
+							if (managementObject2["Product"] == null || managementObject2["Product"].ToString() != clockSpeed || managementObject2["SerialNumber"] == null)
 							{
 								continue;
 							}
-							object obj2 = managementObject2["SerialNumber"];
-							if (obj2.ToString() == string.Empty || obj2.ToString().Substring(0, 1) == "3")
+							object serial = managementObject2["SerialNumber"];
+							if (serial.ToString() == string.Empty || serial.ToString().Substring(0, 1) == "3")
 							{
 								break;
 							}
 							// Hyphens are removed here but not in GetMotherboardId, so the same
 							// board serial can yield different strings from the two methods. For
 							// example, "AB-12-CD" becomes "AB12CD".
-							DeviceInfoReader.processorOrBoardSerial = obj2.ToString().Trim().Replace("-", "");
+							DeviceInfoReader.processorOrBoardSerial = serial.ToString().Trim().Replace("-", "");
 							return DeviceInfoReader.processorOrBoardSerial;
 						}
 					}
@@ -217,14 +217,14 @@ namespace Configuration
 					}
 				}
 				ManagementObjectCollection managementObjectCollection = new ManagementObjectSearcher("SELECT * FROM Win32_BaseBoard").Get();
-				foreach (string b in arrayList)
+				foreach (string clockSpeed in arrayList)
 				{
 					using (ManagementObjectCollection.ManagementObjectEnumerator enumerator = managementObjectCollection.GetEnumerator())
 					{
 						while (enumerator.MoveNext())
 						{
 							ManagementObject managementObject = (ManagementObject)enumerator.Current;
-							if (managementObject["Product"] == null || managementObject["Product"].ToString() != b || managementObject["SerialNumber"] == null)
+							if (managementObject["Product"] == null || managementObject["Product"].ToString() != clockSpeed || managementObject["SerialNumber"] == null)
 							{
 								continue;
 							}
@@ -256,7 +256,7 @@ namespace Configuration
 			{
 				try
 				{
-					string empty = string.Empty;
+					string id = string.Empty;
 					ManagementClass managementClass = new ManagementClass("Win32_Processor");
 					ManagementObjectCollection managementObjectCollection = managementClass.GetInstances();
 					using (ManagementObjectCollection.ManagementObjectEnumerator enumerator = managementObjectCollection.GetEnumerator())
@@ -264,18 +264,18 @@ namespace Configuration
 						while (enumerator.MoveNext())
 						{
 							ManagementObject managementObject = (ManagementObject)enumerator.Current;
-							if (string.Compare(empty, string.Empty) == 0)
+							if (string.Compare(id, string.Empty) == 0)
 							{
 								// A processor without ProcessorId throws on ToString. The
 								// exception is swallowed so the next processor is tried.
 								try
 								{
-									empty = managementObject["ProcessorId"].ToString();
-									if (empty.Length != 0)
+									id = managementObject["ProcessorId"].ToString();
+									if (id.Length != 0)
 									{
 										break;
 									}
-									empty = string.Empty;
+									id = string.Empty;
 								}
 								catch
 								{
@@ -283,7 +283,7 @@ namespace Configuration
 							}
 						}
 					}
-					DeviceInfoReader.processorId = empty;
+					DeviceInfoReader.processorId = id;
 				}
 				catch
 				{

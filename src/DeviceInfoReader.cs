@@ -192,8 +192,8 @@ namespace Configuration
                     {
                         // Only the text after the last backslash is kept. For example, "A\B\C"
                         // becomes "C". Text with no backslash is kept whole.
-                        string[] args = id.Split(new Char[] { '\\' });
-                        cachedId = args[args.Length - 1];
+                        string[] parts = id.Split(new Char[] { '\\' });
+                        cachedId = parts[parts.Length - 1];
                     }
                 }
                 catch

@@ -123,7 +123,7 @@ namespace Configuration
             if (includeFourth)
             {
                 // This is the only step that differs from ComposeFirstValue: the fourth slot reads
-                // the fifth component.
+                // the board serial as it is, from GetMotherboardId.
                 digest = ComputeDigest(EncodeText(GetTextEncoding(), GetMotherboardId()));
                 value += digest[3].ToString(format) + digest[11].ToString(format) + separator;
             }
